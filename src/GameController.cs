@@ -294,6 +294,7 @@ public class GameController : MonoBehaviour {
 	/// download and then falls back to the local file.
 	/// </summary>
 	public void CategorySelection(string OfflinePath, string OnlinePath, int a = 1, bool AllowShuffle = true) {
+		ShuffleCategoryQuestions = AllowShuffle;
 		if(a==1) {
 			LoadQuestions (OfflinePath);
 		}else if(a==2) {
@@ -301,7 +302,6 @@ public class GameController : MonoBehaviour {
 		}else {
 			StartCoroutine (OnlineOfline (OfflinePath, OnlinePath));
 		}
-		ShuffleCategoryQuestions = AllowShuffle;
 		
 		CategoryShow = false;
 		Started = true;
@@ -855,7 +855,7 @@ public class GameController : MonoBehaviour {
 		int availableHearts = Hearts.childCount;
 		Lives = new Image[availableHearts];
 		// AvailableLives is the index of the last lit heart, not a count. With 3 hearts it goes 2,
-		// 1, 0, -1, so the fourth miss ends the game. Hearts are greyed from the last child
+		// 1, 0, -1, so the third miss ends the game. Hearts are greyed from the last child
 		// backwards.
 		AvailableLives = availableHearts - 1 ;
 		for(int i=0; i<availableHearts; i++) {
@@ -866,6 +866,8 @@ public class GameController : MonoBehaviour {
 			Lives [i].color = Color.red;
 		}
 		ShuffleQuestions ();
+		// The caller starts the one timer chain, so a chain left by the last game is not restarted.
+		TimeOver = false;
 		currentQuiz = 0;
 		CorrectAnswer = 0;
 		QuizCounter.text = "0 / 0";
