@@ -326,6 +326,7 @@ public class GameController : MonoBehaviour {
 			}
 			if (www.error == null && www.isDone) {
 				StringReader stringReader = new StringReader (www.text);
+				www.Dispose ();
 				ToFContainer ToF = ToFContainer.DownloadedXML (stringReader);
 				// The old question list is replaced, not added to, so switching categories never
 				// mixes questions.
@@ -347,6 +348,8 @@ public class GameController : MonoBehaviour {
 				}
 				yield break;
 			}
+			// A timed-out request is still running, so it is ended before the retry or the error.
+			www.Dispose ();
 			if (!retried) {
 				yield return new WaitForSeconds (2f);
 				retried = true;
@@ -380,6 +383,7 @@ public class GameController : MonoBehaviour {
         }
         if (www.error == null && www.isDone) {
             StringReader stringReader = new StringReader(www.text);
+            www.Dispose();
             ToFContainer ToF = ToFContainer.DownloadedXML(stringReader);
             if (Questions.Count > 0) {
                 Questions.Clear();
@@ -398,6 +402,8 @@ public class GameController : MonoBehaviour {
                 GameOver = false;
             }
         }else {
+            // A timed-out request is still running, so it is ended before the local file loads.
+            www.Dispose();
             CategoryShow = false;
             Started = true;
             LoadQuestions(OfflinePath);
@@ -501,7 +507,8 @@ public class GameController : MonoBehaviour {
 			if (currentQuiz < Questions.Count-1) {
 				currentQuiz += 1;
 			}else {
-				Invoke ("Completed", 3);
+				// A miss that took the last life ends the game in checkLives, not with "Genius!".
+				if (AvailableLives >= 0) {Invoke ("Completed", 3);}
 				return;
 			}
 			Invoke ("NextQuestion", 3);
@@ -761,7 +768,7 @@ public class GameController : MonoBehaviour {
 			if (currentQuiz < Questions.Count-1) {
 				currentQuiz += 1;
 			}else {
-				Invoke ("Completed", 3);
+				if (AvailableLives >= 0) {Invoke ("Completed", 3);}
 				yield break;
 			}
 			Invoke ("NextQuestion", 1.5f);
@@ -814,6 +821,8 @@ public class GameController : MonoBehaviour {
 	/// </summary>
 	public void ForfeitGame() {
         AdmobManager.instance.ShowInterstitial();
+		// A pending game over, "Genius!" or next question belongs to the game left behind.
+		CancelInvoke ();
         if (ticking) {SoundFX.Stop ();}
 		Paused = false;
 		Started = false;

@@ -10,11 +10,13 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine {
 	public static class Engine {
-		class Wait { public float due; public Action resume; }
+		// invoker is set for Invoke alone, so CancelInvoke leaves coroutines running.
+		class Wait { public float due; public Action resume; public MonoBehaviour invoker; }
 		static List<MonoBehaviour> behaviours = new List<MonoBehaviour> ();
 		static HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour> ();
 		static List<Wait> waits = new List<Wait> ();
@@ -54,8 +56,8 @@ namespace UnityEngine {
 			}
 			// Coroutines and invokes wait on scaled time, so a time scale of 0 freezes them.
 			foreach (Wait w in waits.Where (w => w.due <= time).OrderBy (w => w.due).ToList ()) {
-				waits.Remove (w);
-				Run (w.resume);
+				// One that an earlier one cancelled in this frame does not run.
+				if (waits.Remove (w)) {Run (w.resume);}
 			}
 			key = null;
 		}
@@ -65,8 +67,12 @@ namespace UnityEngine {
 			Call (b, "Awake");
 		}
 
-		internal static void After(float seconds, Action action) {
-			waits.Add (new Wait { due = time + seconds, resume = action });
+		internal static void After(float seconds, Action action, MonoBehaviour invoker = null) {
+			waits.Add (new Wait { due = time + seconds, resume = action, invoker = invoker });
+		}
+
+		internal static void Cancel(MonoBehaviour invoker) {
+			waits.RemoveAll (w => w.invoker == invoker);
 		}
 
 		// A coroutine runs at once up to its first yield, then resumes when its wait is over.
@@ -167,7 +173,11 @@ namespace UnityEngine {
 		}
 
 		public void Invoke(string methodName, float time) {
-			Engine.After (time, () => Engine.Call (this, methodName));
+			Engine.After (time, () => Engine.Call (this, methodName), this);
+		}
+
+		public void CancelInvoke() {
+			Engine.Cancel (this);
 		}
 	}
 
@@ -330,14 +340,19 @@ namespace UnityEngine {
 
 	/// <summary>
 	/// Downloads in the background. error is null unless the request failed or the server
-	/// answered an error status.
+	/// answered an error status. Dispose ends a request that is still running.
 	/// </summary>
-	public class WWW {
+	public class WWW : IDisposable {
 		static HttpClient client = new HttpClient ();
+		CancellationTokenSource cancel = new CancellationTokenSource ();
 		Task<string> download;
 
 		public WWW(string url) {
-			download = Task.Run (() => client.GetStringAsync (url));
+			download = Task.Run (() => client.GetStringAsync (url, cancel.Token));
+		}
+
+		public void Dispose() {
+			cancel.Cancel ();
 		}
 
 		public bool isDone { get { return download.IsCompleted; } }

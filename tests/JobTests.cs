@@ -283,6 +283,15 @@ public class JobTests : IDisposable {
 		Run (3.2f);
 		Assert.Equal ("[GameOverCanvas]\nFinalScore: 10\nCurHighscore: Highscore: 100\n", Screen);
 		Assert.Equal (100, PlayerPrefs.GetFloat ("Highscore", 0));
+		// The last life lost on the last question is one game end: game over, not "Genius!".
+		Play (false);
+		foreach (bool answer in new[] { false, true, true, false, true, false, true, true }) {
+			game.Answer (answer);
+			Run (3.2f);
+		}
+		Run (1);
+		Assert.Equal ("[GameOverCanvas]\nFinalScore: 150\nCurHighscore: Highscore: 150\n", Screen);
+		Assert.Equal (0, Count ("Ads: interstitial ca-app-pub-3940256099942544/1033173712 shown"));
 	}
 
 	[Fact]
@@ -312,6 +321,14 @@ public class JobTests : IDisposable {
 		Run (1.5f);
 		Assert.Contains ("QuestionDisplay: A spider", Screen);
 		Assert.Contains ("Timer: 6''", Screen);
+		// The last life lost to the clock on the last question is a game over, not "Genius!".
+		Play (false, "TimerAmount=6");
+		foreach (bool answer in new[] { false, true, true, false, true, false, true }) {
+			game.Answer (answer);
+			Run (3.2f);
+		}
+		Run (11);
+		Assert.Equal ("[GameOverCanvas]\nFinalScore: 150\nCurHighscore: Highscore: 150\n", Screen);
 	}
 
 	[Fact]
