@@ -290,14 +290,14 @@ public class GameController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// a selects the source: 1 loads the local file, 2 downloads, and any other value tries the
-	/// download and then falls back to the local file.
+	/// Source picks where the questions come from: 1 loads the local file, 2 downloads, and any
+	/// other value tries the download and then falls back to the local file.
 	/// </summary>
-	public void CategorySelection(string OfflinePath, string OnlinePath, int a = 1, bool AllowShuffle = true) {
+	public void CategorySelection(string OfflinePath, string OnlinePath, int Source = 1, bool AllowShuffle = true) {
 		ShuffleCategoryQuestions = AllowShuffle;
-		if(a==1) {
+		if(Source==1) {
 			LoadQuestions (OfflinePath);
-		}else if(a==2) {
+		}else if(Source==2) {
 			StartCoroutine (DownlaodXML (OnlinePath));
 		}else {
 			StartCoroutine (OnlineOfline (OfflinePath, OnlinePath));
@@ -327,14 +327,14 @@ public class GameController : MonoBehaviour {
 			if (www.error == null && www.isDone) {
 				StringReader stringReader = new StringReader (www.text);
 				www.Dispose ();
-				ToFContainer ToF = ToFContainer.DownloadedXML (stringReader);
+				ToFContainer container = ToFContainer.DownloadedXML (stringReader);
 				// The old question list is replaced, not added to, so switching categories never
 				// mixes questions.
 				if (Questions.Count > 0) {
 					Questions.Clear ();
 				}
-				foreach (ToF quizes in ToF.Quizes) {
-					Questions.Add (quizes);
+				foreach (ToF quiz in container.Quizes) {
+					Questions.Add (quiz);
 				}
 				if (!H2HMode) {
 					PrepareNewGame ();
@@ -384,12 +384,12 @@ public class GameController : MonoBehaviour {
         if (www.error == null && www.isDone) {
             StringReader stringReader = new StringReader(www.text);
             www.Dispose();
-            ToFContainer ToF = ToFContainer.DownloadedXML(stringReader);
+            ToFContainer container = ToFContainer.DownloadedXML(stringReader);
             if (Questions.Count > 0) {
                 Questions.Clear();
             }
-            foreach (ToF quizes in ToF.Quizes) {
-                Questions.Add(quizes);
+            foreach (ToF quiz in container.Quizes) {
+                Questions.Add(quiz);
             }
             if(!H2HMode) {
                 PrepareNewGame();
@@ -411,10 +411,10 @@ public class GameController : MonoBehaviour {
     }
 
 	void LoadQuestions(string category) {
-		ToFContainer ToF = ToFContainer.Load (category);
+		ToFContainer container = ToFContainer.Load (category);
 		// A file that fails to load leaves the player on the error panel. CloseError returns to
 		// category selection.
-		if(ToF==null) {
+		if(container==null) {
 			LoadingAnimation.Stop();
 			LoadingAnimation.gameObject.SetActive (false);
 			ErrorText.text = "There was an error loading the questions.\nTry again later.";
@@ -424,8 +424,8 @@ public class GameController : MonoBehaviour {
 		if (Questions.Count > 0) {
 			Questions.Clear ();
 		}
-		foreach(ToF quizes in ToF.Quizes) {
-			Questions.Add(quizes);
+		foreach(ToF quiz in container.Quizes) {
+			Questions.Add(quiz);
 		}
 		if (!H2HMode) {
 			PrepareNewGame ();
@@ -613,12 +613,12 @@ public class GameController : MonoBehaviour {
 	/// Codes 1 and 4 add to player 1, codes 2 and 3 add to player 2. Each player's label puts their
 	/// own score first, so 3 : 1 for player 1 reads 1 : 3 for player 2.
 	/// </summary>
-	void UpdateH2HCounter(int a) {
-		if(a==1 || a==4) {
+	void UpdateH2HCounter(int Code) {
+		if(Code==1 || Code==4) {
 			ScoreP1 += 1;
 			ScoreTextP1.text = ScoreP1.ToString()+ " : "+ScoreP2.ToString();
 			ScoreTextP2.text = ScoreP2.ToString()+ " : "+ScoreP1.ToString();
-		}else if(a==2 || a==3) {
+		}else if(Code==2 || Code==3) {
 			ScoreP2 += 1;
 			ScoreTextP1.text = ScoreP1.ToString()+ " : "+ScoreP2.ToString();
 			ScoreTextP2.text = ScoreP2.ToString()+ " : "+ScoreP1.ToString();
