@@ -467,7 +467,7 @@ public class GameController : MonoBehaviour {
 			}
 			SetScore ();
 			CorrectAnswer += 1;
-			ResultDisplay.GetComponent<Text> ().color = Color.green;
+			ResultDisplay.color = Color.green;
 			ResultDisplay.text = "CORRECT";
 			UpdateCounter ();
 			if (currentQuiz < Questions.Count-1) {
@@ -492,7 +492,7 @@ public class GameController : MonoBehaviour {
 			if(AvailableLives>=0) {
 				Lives [AvailableLives].color = EmptyHeartColor;
 			}
-			ResultDisplay.GetComponent<Text>().color = Color.red;
+			ResultDisplay.color = Color.red;
 			ResultDisplay.text = "INCORRECT";
 			if (AvailableLives >= 0) {
 				AvailableLives -= 1;
@@ -605,8 +605,7 @@ public class GameController : MonoBehaviour {
 
 	void UpdateCounter() {
 		// Shows correct answers over questions answered so far, counting from 1.
-		int counterInt = currentQuiz + 1;
-		QuizCounter.text = CorrectAnswer.ToString() + " / " + counterInt.ToString();
+		QuizCounter.text = CorrectAnswer.ToString() + " / " + (currentQuiz + 1).ToString();
 	}
 
 	/// <summary>
@@ -748,7 +747,7 @@ public class GameController : MonoBehaviour {
 		}else if(!Answered && !GameOver) {
 			Buttons.interactable = false;
 			ResultDisplay.gameObject.SetActive (true);
-			ResultDisplay.GetComponent<Text> ().color = Color.red;
+			ResultDisplay.color = Color.red;
 			ResultDisplay.text = "TIME'S UP!";
 			SoundFX.Stop();
 			SoundFX.PlayOneShot (FailSound);
