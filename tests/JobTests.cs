@@ -13,7 +13,7 @@ using Xunit;
 [assembly: CollectionBehavior (DisableTestParallelization = true)]
 
 /// <summary>
-/// One test for each job of shared/JOBS.md, through the example's scene, then the rules the jobs
+/// One test for each of the game's jobs, through the example's scene, then the rules the jobs
 /// rest on. Time passes on the engine's clock; only downloads wait in real time.
 /// </summary>
 public class JobTests : IDisposable {
