@@ -298,9 +298,9 @@ public class GameController : MonoBehaviour {
 		if(Source==1) {
 			LoadQuestions (OfflinePath);
 		}else if(Source==2) {
-			StartCoroutine (DownlaodXML (OnlinePath));
+			StartCoroutine (DownloadXML (OnlinePath));
 		}else {
-			StartCoroutine (OnlineOfline (OfflinePath, OnlinePath));
+			StartCoroutine (OnlineOffline (OfflinePath, OnlinePath));
 		}
 		
 		CategoryShow = false;
@@ -313,7 +313,7 @@ public class GameController : MonoBehaviour {
 	/// completion or on an error. After one failed attempt it waits 2 s and tries once more, then
 	/// shows the error panel.
 	/// </summary>
-	IEnumerator DownlaodXML(string OnlineXML) {
+	IEnumerator DownloadXML(string OnlineXML) {
 		LoadingAnimation.gameObject.SetActive (true);
 		LoadingAnimation.Play ();
 		bool retried = false;
@@ -372,7 +372,7 @@ public class GameController : MonoBehaviour {
     /// Tries the download once with the same timeout. On an error or a timeout it falls back to the
     /// local file instead of showing an error.
     /// </summary>
-    IEnumerator OnlineOfline(string OfflinePath, string OnlinePath) {
+    IEnumerator OnlineOffline(string OfflinePath, string OnlinePath) {
         LoadingAnimation.gameObject.SetActive(true);
         LoadingAnimation.Play();
         WWW www = new WWW(OnlinePath);
